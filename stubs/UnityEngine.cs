@@ -58,8 +58,8 @@ namespace UnityEngine
 
         // The stand-in's own way to parent, where Unity goes through Transform.
         public GameObject parent { get; }
-        public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (parent == null || parent.activeInHierarchy);
+        private bool activeSelf = true;
+        private bool activeInHierarchy => activeSelf && (parent == null || parent.activeInHierarchy);
         private string path => parent == null ? name : parent.path + "/" + name;
 
         public GameObject(string name, GameObject parent = null)
@@ -154,7 +154,7 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour owner, IEnumerator routine, float at)> waiting =
             new List<(MonoBehaviour owner, IEnumerator routine, float at)>();
 
-        public static float time { get; private set; }
+        private static float time;
 
         // The stand-in's own: lets time pass, resuming each coroutine whose wait is over.
         public static void Pass(float seconds)
